@@ -249,7 +249,7 @@ namespace KGEDIT
 
 		public void Output(string SelectedPath)
 		{
-			FileStream fswc = new FileStream(SelectedPath + "\\Info.txt", FileMode.Create);
+			FileStream fswc = new FileStream(Path.Combine(SelectedPath, "Info.txt"), FileMode.Create);
 			StreamWriter writer = new StreamWriter(fswc);
 			fswc.Position = 0;
 			for (int i = 0; i < count; i++)
@@ -269,7 +269,7 @@ namespace KGEDIT
 				}
 
 				PngStream.Dispose();
-				pic[i].Pic.Save(SelectedPath + "\\" + (i).ToString("000") + ".png", ImageFormat.Png);
+				pic[i].Pic.Save(Path.Combine(SelectedPath, (i).ToString("000") + ".png"), ImageFormat.Png);
 
 				writer.WriteLine(pic[i].X.ToString() + "," + pic[i].Y.ToString() + "," + pic[i].black.ToString());
 			}

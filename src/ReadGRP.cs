@@ -354,7 +354,7 @@ namespace KGEDIT
 		/// </summary>
 		public void Output(string SelectedPath)
 		{
-			FileStream fswc = new FileStream(SelectedPath + "\\Info.txt", FileMode.Create);
+			FileStream fswc = new FileStream(Path.Combine(SelectedPath, "Info.txt"), FileMode.Create);
 			StreamWriter writer = new StreamWriter(fswc);
 			fswc.Position = 0;
 			for (int i = 0; i < Img.Length; i++)
@@ -381,7 +381,7 @@ namespace KGEDIT
 				}
 
 				PngStream.Dispose();
-				Img[i].Pic.Save(SelectedPath + "\\" + (i).ToString("000") + ".png", ImageFormat.Png);
+				Img[i].Pic.Save(Path.Combine(SelectedPath, (i).ToString("000") + ".png"), ImageFormat.Png);
 
 				writer.WriteLine(Img[i].X.ToString() + "," + Img[i].Y.ToString() + "," + Img[i].black.ToString());
 			}
