@@ -82,7 +82,7 @@ namespace KGEDIT
 
 		/// <summary>
 		/// address must already hold count entries, from Create or Open. Data is replaced with the
-		/// image re-encoded in mode.
+		/// image re-encoded in mode, before the offsets are computed from its length.
 		/// </summary>
 		public void SaveWithImage(string filename, ImageFormat mode)
 		{
@@ -92,6 +92,9 @@ namespace KGEDIT
 
 			for (int i = 0; i < count; i++)
 			{
+				MemoryStream tms = new MemoryStream();
+				pic[i].Pic.Save(tms, mode);
+				pic[i].Data = tms.ToArray();
 				if (i == 0)
 				{
 					address[i] = pic[i].Data.Length + (1 + count) * 4 + 12;
@@ -113,9 +116,6 @@ namespace KGEDIT
 				Encryption.Thicken(ref pic[i].X);
 				Encryption.Thicken(ref pic[i].Y);
 				Encryption.Thicken(ref pic[i].black);
-				MemoryStream tms = new MemoryStream();
-				pic[i].Pic.Save(tms, mode);
-				pic[i].Data = tms.ToArray();
 				for (int j = 0; j < pic[i].Data.Length; j++)
 				{
 					Encryption.Thicken(ref pic[i].Data[j]);
