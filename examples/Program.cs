@@ -14,7 +14,7 @@ namespace KGEDIT.Example
 		private static void Main(string[] args)
 		{
 			string output = args[3];
-			Directory.CreateDirectory(Path.Combine(output, "png"));
+			string png = Directory.CreateDirectory(Path.Combine(output, "png")).FullName;
 
 			PIC frames = new PIC();
 			frames.FromPng(args[0], args[1]);
@@ -42,8 +42,8 @@ namespace KGEDIT.Example
 			Console.WriteLine(idx);
 
 			ReadGRP archive = new ReadGRP(grp, idx, args[2]);
-			archive.Output(Path.Combine(output, "png"));
-			foreach (string file in Directory.GetFiles(Path.Combine(output, "png")))
+			archive.Output(png);
+			foreach (string file in Directory.GetFiles(png))
 			{
 				Console.WriteLine(file);
 			}
@@ -54,9 +54,11 @@ namespace KGEDIT.Example
 
 			PicFile package = new PicFile();
 			package.Open(pic);
-			RLE8PIC.SavePicToRLE32(package, Path.Combine(output, "sprites32.grp"), Path.Combine(output, "sprites32.idx"));
-			Console.WriteLine(Path.Combine(output, "sprites32.grp"));
-			Console.WriteLine(Path.Combine(output, "sprites32.idx"));
+			string grp32 = Path.Combine(output, "sprites32.grp");
+			string idx32 = Path.Combine(output, "sprites32.idx");
+			RLE8PIC.SavePicToRLE32(package, grp32, idx32);
+			Console.WriteLine(grp32);
+			Console.WriteLine(idx32);
 
 			package.Dispose();
 			archive.Dispose();

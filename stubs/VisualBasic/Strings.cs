@@ -2,7 +2,6 @@
 // throws for. Compiled into KGEDIT on non-Windows only, as internal types; it hands the text on to
 // Debian's OpenCC library (libopencc1.1). Windows keeps the framework's Microsoft.VisualBasic.
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -35,14 +34,16 @@ namespace Microsoft.VisualBasic
 			IntPtr opencc = opencc_open(Conversion == VbStrConv.TraditionalChinese ? "s2t.json" : "t2s.json");
 			byte[] input = Encoding.UTF8.GetBytes(str);
 			IntPtr result = opencc_convert_utf8(opencc, input, (UIntPtr)input.Length);
-			List<byte> output = new List<byte>();
-			for (int i = 0; Marshal.ReadByte(result, i) != 0; i++)
+			int length = 0;
+			while (Marshal.ReadByte(result, length) != 0)
 			{
-				output.Add(Marshal.ReadByte(result, i));
+				length++;
 			}
+			byte[] output = new byte[length];
+			Marshal.Copy(result, output, 0, length);
 			opencc_convert_utf8_free(result);
 			opencc_close(opencc);
-			return Encoding.UTF8.GetString(output.ToArray());
+			return Encoding.UTF8.GetString(output);
 		}
 	}
 }

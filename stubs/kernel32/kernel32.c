@@ -52,12 +52,14 @@ static const char *find(const char *buf, const char *section, const char *key, c
 		*eol = end ? end + 1 : line + strlen(line);
 		const char *s = line, *e = *eol;
 		trim(&s, &e);
+		if (s == e)
+			continue;
 		if (*s == '[') {
 			const char *close = memchr(s, ']', e - s);
 			in = close && same(s + 1, close, section);
 			if (in)
 				*at = *eol;
-		} else if (in && s < e) {
+		} else if (in) {
 			const char *eq = memchr(s, '=', e - s);
 			if (eq && same(s, eq, key))
 				return line;
