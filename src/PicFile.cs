@@ -143,7 +143,7 @@ namespace KGEDIT
 
 		public void Open(string filename)
 		{
-			FileStream fs = new FileStream(filename, FileMode.Open);
+			FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 			BinaryReader br = new BinaryReader(fs);
 			count = br.ReadInt32();
 			address = new int[count];
@@ -184,7 +184,6 @@ namespace KGEDIT
 				}
 				MemoryStream ms = new MemoryStream(pic[i].Data);
 				pic[i].Pic = new Bitmap(ms);
-				ms.Close();
 			}
 
 			br.Close();
@@ -227,7 +226,6 @@ namespace KGEDIT
 			{
 				MemoryStream ms = new MemoryStream(pic[i].Data);
 				pic[i].Pic = new Bitmap(ms);
-				ms.Dispose();
 			}
 
 			count = pcount;
@@ -265,10 +263,12 @@ namespace KGEDIT
 					g.Dispose();
 					pic[i].Pic.Dispose();
 					bmp.Save(PngStream, ImageFormat.Png);
+					bmp.Dispose();
+					PngStream.Position = 0;
+					// PngStream stays open, since GDI+ reads the bitmap from it for its lifetime.
 					pic[i].Pic = new Bitmap(PngStream);
 				}
 
-				PngStream.Dispose();
 				pic[i].Pic.Save(Path.Combine(SelectedPath, (i).ToString("000") + ".png"), ImageFormat.Png);
 
 				writer.WriteLine(pic[i].X.ToString() + "," + pic[i].Y.ToString() + "," + pic[i].black.ToString());

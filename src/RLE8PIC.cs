@@ -460,8 +460,8 @@ namespace KGEDIT
                 idx.BaseStream.Seek(lenI - 4, 0);
                 totalsize = reader.ReadInt32();
             }
-            // totalLen counts uints, hence * 4. The 16 is the Int32 header.
-            totalsize += totalLen * 4 + 16;
+            // totalLen counts uints, hence * 4. The 16 is the Int32 header, written only for a bitmap.
+            totalsize += totalLen * 4 + (pic != null ? 16 : 0);
             idx.Write(totalsize);
         }
 
@@ -531,7 +531,7 @@ namespace KGEDIT
         {
 
             Bitmap pngpic = new Bitmap(png);
-            FileStream br = new FileStream(idx, System.IO.FileMode.Open);
+            FileStream br = new FileStream(idx, System.IO.FileMode.Open, FileAccess.Read);
             BinaryReader rd = new BinaryReader(br);
             br.Seek(0, 0);
             Img = new Bitmap[rd.ReadInt32()];

@@ -53,7 +53,7 @@ namespace KGEDIT
 
 			try
 			{
-				fs = new FileStream(grp, FileMode.Open);
+				fs = new FileStream(grp, FileMode.Open, FileAccess.Read);
 				reader = new BinaryReader(fs);
 			}
 			catch
@@ -66,11 +66,12 @@ namespace KGEDIT
 			BinaryReader readerIDX;
 			try
 			{
-				fsidx = new FileStream(idx, FileMode.Open);
+				fsidx = new FileStream(idx, FileMode.Open, FileAccess.Read);
 				readerIDX = new BinaryReader(fsidx);
 			}
 			catch
 			{
+				reader.Close();
 				MessageBox.Show("打开文件" + idx + "失败");
 				return 0;
 			}
@@ -142,7 +143,7 @@ namespace KGEDIT
 		private byte[] getPalette()
 		{
 			byte[] colorByte;
-			FileStream fsmap = new FileStream(mmap, FileMode.Open);
+			FileStream fsmap = new FileStream(mmap, FileMode.Open, FileAccess.Read);
 
 			colorByte = new byte[1024];
 			fsmap.Seek(0, SeekOrigin.Begin);
@@ -236,7 +237,7 @@ namespace KGEDIT
 							byte skip = ImageDatas[Offset++];
 							first += skip;
 							col = (byte)(col + 1);
-							if (col != tByte - 1)
+							if (col != tByte)
 							{
 								num2 = ImageDatas[Offset++];
 								col = (byte)(col + 1);
@@ -282,6 +283,7 @@ namespace KGEDIT
 			MemoryStream resultStream = new MemoryStream();
 
 			resultBitmap.Save(resultStream, ImageFormat.Bmp);
+			resultBitmap.Dispose();
 			resultStream.Flush();
 
 			// BMP rows are padded to 4 bytes, so width 10 gives a stride of 12 with 2 padding
@@ -377,10 +379,12 @@ namespace KGEDIT
 					g.Dispose();
 					Img[i].Pic.Dispose();
 					bmp.Save(PngStream, ImageFormat.Png);
+					bmp.Dispose();
+					PngStream.Position = 0;
+					// PngStream stays open, since GDI+ reads the bitmap from it for its lifetime.
 					Img[i].Pic = new Bitmap(PngStream);
 				}
 
-				PngStream.Dispose();
 				Img[i].Pic.Save(Path.Combine(SelectedPath, (i).ToString("000") + ".png"), ImageFormat.Png);
 
 				writer.WriteLine(Img[i].X.ToString() + "," + Img[i].Y.ToString() + "," + Img[i].black.ToString());
@@ -391,8 +395,8 @@ namespace KGEDIT
 
 		/// <summary>
 		/// The layout is count, then count end offsets, then X, Y, black and PNG bytes for each
-		/// entry. Ints are XORed with xorStatic and rotated left by 3. Bytes are XORed with 75 and
-		/// rotated left by 3.
+		/// entry, none for a sprite that failed to decode. Ints are XORed with xorStatic and rotated
+		/// left by 3. Bytes are XORed with 75 and rotated left by 3.
 		/// </summary>
 		public void SaveToPic(string filename)
 		{
@@ -435,7 +439,7 @@ namespace KGEDIT
 			{
 				if (i == 0)
 				{
-					if (Img[i].Data != null)
+					if (Img[i].Pic != null)
 					{
 						add[i] = Img[i].Data.Length + (1 + l) * 4 + 12;
 					}
@@ -446,7 +450,7 @@ namespace KGEDIT
 				}
 				else
 				{
-					if (Img[i].Data != null)
+					if (Img[i].Pic != null)
 					{
 						add[i] = Img[i].Data.Length + add[i - 1] + 12;
 					}
@@ -469,7 +473,7 @@ namespace KGEDIT
 				b.Write(Img[i].X);
 				b.Write(Img[i].Y);
 				b.Write(Img[i].black);
-				if (Img[i].Data != null)
+				if (Img[i].Pic != null)
 				{
 					b.Write(Img[i].Data);
 				}
@@ -489,7 +493,7 @@ namespace KGEDIT
 				Img[i].Y = (int)(Img[i].Y ^ xorStatic);
 				Img[i].black = (int)BitCalculating.RoR((uint)Img[i].black, shiftNum);
 				Img[i].black = (int)(Img[i].black ^ xorStatic);
-				if (Img[i].Data != null)
+				if (Img[i].Pic != null)
 				{
 					for (int j = 0; j < Img[i].Data.Length; j++)
 					{

@@ -15,7 +15,8 @@ namespace KGEDIT.Tests
 			archive.Img[1].black = 7;
 			archive.SaveToPic(Path.Combine(folder, "t.pic"));
 			PicFile package = new PicFile();
-			package.Open(Path.Combine(folder, "t.pic"));
+			using (File.OpenRead(Path.Combine(folder, "t.pic")))
+				package.Open(Path.Combine(folder, "t.pic"));
 			return package;
 		}
 
@@ -37,6 +38,15 @@ namespace KGEDIT.Tests
 
 			Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "t.pic")), File.ReadAllBytes(Path.Combine(folder, "u.pic")));
 			Assert.Equal(-10, package.pic[0].X);
+
+			// A sprite that failed to decode keeps its grp bytes, and none go into the package.
+			string[] files = Samples.Handmade(folder);
+			ReadGRP handmade = new ReadGRP(files[0], files[1], files[2]);
+			handmade.SaveToPic(Path.Combine(folder, "h.pic"));
+			int end = BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(folder, "h.pic")), 8);
+			Encryption.Crack(ref end);
+			Assert.Equal(end, new FileInfo(Path.Combine(folder, "h.pic")).Length);
+			Assert.Equal(File.ReadAllBytes(files[0]).Skip(17), handmade.Img[1].Data);
 		}
 
 		[Fact]
@@ -88,15 +98,18 @@ namespace KGEDIT.Tests
 		{
 			string folder = Samples.Folder();
 			PicFile package = Package(folder, out _);
+			PicFile larger = new PicFile();
+			larger.CreateFromPicFile(3, package);
 			MemoryStream grp = new MemoryStream();
 			MemoryStream idx = new MemoryStream();
 			foreach (NewPic p in package.pic)
 				RLE8PIC.PIC2RLE32(p.Pic, p.X, p.Y, new BinaryWriter(grp), new BinaryWriter(idx));
 
-			RLE8PIC.SavePicToRLE32(package, Path.Combine(folder, "s.grp"), Path.Combine(folder, "s.idx"));
+			RLE8PIC.SavePicToRLE32(larger, Path.Combine(folder, "s.grp"), Path.Combine(folder, "s.idx"));
 
+			// The empty third slot writes nothing, so its end offset repeats the second.
 			Assert.Equal(grp.ToArray(), File.ReadAllBytes(Path.Combine(folder, "s.grp")));
-			Assert.Equal(idx.ToArray(), File.ReadAllBytes(Path.Combine(folder, "s.idx")));
+			Assert.Equal(idx.ToArray().Concat(idx.ToArray().Skip(4)), File.ReadAllBytes(Path.Combine(folder, "s.idx")));
 		}
 
 		[Fact]

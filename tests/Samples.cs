@@ -58,6 +58,18 @@ namespace KGEDIT.Tests
 		}
 
 		/// <summary>
+		/// Writes c.grp and c.idx byte by byte: a 3 x 2 sprite whose first row ends with a skip byte,
+		/// then a 1 x 1 sprite with two pixels in its row, which fails to decode. a.col must exist.
+		/// </summary>
+		public static string[] Handmade(string folder)
+		{
+			string[] files = { Path.Combine(folder, "c.grp"), Path.Combine(folder, "c.idx"), Path.Combine(folder, "a.col") };
+			File.WriteAllBytes(files[0], new byte[] { 3, 0, 2, 0, 0, 0, 0, 0, 4, 0, 1, 9, 2, 3, 1, 1, 18, 1, 0, 1, 0, 1, 0, 1, 0, 4, 0, 2, 5, 6 });
+			File.WriteAllBytes(files[1], new byte[] { 17, 0, 0, 0, 30, 0, 0, 0 });
+			return files;
+		}
+
+		/// <summary>
 		/// Writes a.grp and a.idx with the sprite at X -10, Y 5, then mirrored at X 3, Y -2, and
 		/// loads them with the palette a.col.
 		/// </summary>

@@ -28,6 +28,15 @@ namespace KGEDIT.Tests
 			Assert.Equal(Samples.Colour(rgb, 27).ToArgb(), archive.Img[1].Pic.GetPixel(3, 2).ToArgb());
 			archive.Dispose();
 			Assert.False(archive.IsData);
+
+			// A row may end with a skip byte, and files that another reader holds open load all the same.
+			string[] files = Samples.Handmade(folder);
+			ReadGRP handmade;
+			using (File.OpenRead(files[0])) using (File.OpenRead(files[1])) using (File.OpenRead(files[2]))
+				handmade = new ReadGRP(files[0], files[1], files[2]);
+			Assert.Equal(Samples.Colour(rgb, 9).ToArgb(), handmade.Img[0].Pic.GetPixel(0, 0).ToArgb());
+			Assert.Equal(Samples.Colour(rgb, 18).ToArgb(), handmade.Img[0].Pic.GetPixel(1, 1).ToArgb());
+			Assert.Null(handmade.Img[1].Pic);
 		}
 
 		[Fact]
@@ -114,7 +123,8 @@ namespace KGEDIT.Tests
 			File.WriteAllBytes(Path.Combine(folder, "s.idx"), new[] { 3, -4, 7, 2, 2 }.SelectMany(BitConverter.GetBytes).ToArray());
 			PIC sheetFrames = new PIC();
 
-			sheetFrames.FromPng(Path.Combine(folder, "s.png"), Path.Combine(folder, "s.idx"));
+			using (File.OpenRead(Path.Combine(folder, "s.idx")))
+				sheetFrames.FromPng(Path.Combine(folder, "s.png"), Path.Combine(folder, "s.idx"));
 
 			Assert.Equal(new[] { -4, 7, 2, 2 }, new[] { sheetFrames.X, sheetFrames.Y, sheetFrames.W, sheetFrames.H });
 			Assert.Equal(3, sheetFrames.Img.Length);
