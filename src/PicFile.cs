@@ -164,7 +164,7 @@ namespace KGEDIT
 				}
 				else
 				{
-					format[i] = address[i] - (address[i - 1]);
+					format[i] = address[i] - address[i - 1];
 				}
 			}
 
@@ -269,7 +269,7 @@ namespace KGEDIT
 					pic[i].Pic = new Bitmap(PngStream);
 				}
 
-				pic[i].Pic.Save(Path.Combine(SelectedPath, (i).ToString("000") + ".png"), ImageFormat.Png);
+				pic[i].Pic.Save(Path.Combine(SelectedPath, i.ToString("000") + ".png"), ImageFormat.Png);
 
 				writer.WriteLine(pic[i].X.ToString() + "," + pic[i].Y.ToString() + "," + pic[i].black.ToString());
 			}

@@ -76,10 +76,8 @@ namespace KGEDIT
                         Color pixel = pic.GetPixel(x + col, y + row);
                         if (pixel.A == 255)
                         {
-                            Color pixelR = pic.GetPixel(x + col, y + row);
-                            red = ((pixelR).R);
-                            Color pixelG = pic.GetPixel(x + col, y + row);
-                            green = (pixelG).G; blue = pic.GetPixel(x + col, y + row).B;
+                            red = pixel.R;
+                            green = pixel.G; blue = pixel.B;
                             lum = 0.299 * red + 0.587 * green + 0.114 * blue;
                             cb = -0.1687 * red - 0.3313 * green + 0.5 * blue + 128;
                             cr = 0.5 * red - 0.4187 * green - 0.0813 * blue + 128;
@@ -162,7 +160,7 @@ namespace KGEDIT
             // The reader is not disposed, because that would close the idx stream the writer still
             // uses.
             BinaryReader reader = new BinaryReader(idx.BaseStream);
-            grp.BaseStream.Seek(lenG, 0);
+            grp.BaseStream.Seek(lenG, SeekOrigin.Begin);
 
             grp.Write(l.Width);
             grp.Write(l.Height);
@@ -177,7 +175,7 @@ namespace KGEDIT
             // leaves the position at the end, so the write below appends.
             if (lenI > 0)
             {
-                idx.BaseStream.Seek(lenI - 4, 0);
+                idx.BaseStream.Seek(lenI - 4, SeekOrigin.Begin);
                 totalsize = reader.ReadInt32();
             }
             // The 8 is the header. For example, a previous entry of 100 plus rows totalling 12
@@ -246,7 +244,7 @@ namespace KGEDIT
             int lenG = (int)grp.BaseStream.Length;
             int lenI = (int)idx.BaseStream.Length;
             BinaryReader reader = new BinaryReader(idx.BaseStream);
-            grp.BaseStream.Seek(lenG, 0);
+            grp.BaseStream.Seek(lenG, SeekOrigin.Begin);
 
             grp.Write(l.Width);
             grp.Write(l.Height);
@@ -259,7 +257,7 @@ namespace KGEDIT
             int totalsize = 0;
             if (lenI > 0)
             {
-                idx.BaseStream.Seek(lenI - 4, 0);
+                idx.BaseStream.Seek(lenI - 4, SeekOrigin.Begin);
                 totalsize = reader.ReadInt32();
             }
             totalsize += tmpsize + 8;
@@ -427,7 +425,7 @@ namespace KGEDIT
 
                         b[tempsize++] = pixel_value;
 
-                        for (int j = 0; j < (long)pixel_value; j++)
+                        for (int j = 0; j < pixel_value; j++)
                         {
                             b[tempsize++] = d[j];
                         }
@@ -440,7 +438,7 @@ namespace KGEDIT
                     totalLen = totalLen + tempsize + 1;
                 }
                 int lenG = (int)grp.BaseStream.Length;
-                grp.BaseStream.Seek(lenG, 0);
+                grp.BaseStream.Seek(lenG, SeekOrigin.Begin);
 
                 grp.Write(l.Width);
                 grp.Write(l.Height);
@@ -457,7 +455,7 @@ namespace KGEDIT
             BinaryReader reader = new BinaryReader(idx.BaseStream);
             if (lenI > 0)
             {
-                idx.BaseStream.Seek(lenI - 4, 0);
+                idx.BaseStream.Seek(lenI - 4, SeekOrigin.Begin);
                 totalsize = reader.ReadInt32();
             }
             // totalLen counts uints, hence * 4. The 16 is the Int32 header, written only for a bitmap.
@@ -471,8 +469,8 @@ namespace KGEDIT
         /// </summary>
         public static void SaveRLEFile(ReadGRP pic, string grpname, string idxname)
         {
-            FileStream grp = new FileStream(grpname, System.IO.FileMode.Create);
-            FileStream idx = new FileStream(idxname, System.IO.FileMode.Create);
+            FileStream grp = new FileStream(grpname, FileMode.Create);
+            FileStream idx = new FileStream(idxname, FileMode.Create);
             BinaryWriter writer_grp = new BinaryWriter(grp);
             BinaryWriter writer_idx = new BinaryWriter(idx);
             grp.Position = 0;
@@ -497,8 +495,8 @@ namespace KGEDIT
         /// </summary>
         public static void SavePicToRLE32(PicFile pic, string grpname, string idxname)
         {
-            FileStream grp = new FileStream(grpname, System.IO.FileMode.Create);
-            FileStream idx = new FileStream(idxname, System.IO.FileMode.Create);
+            FileStream grp = new FileStream(grpname, FileMode.Create);
+            FileStream idx = new FileStream(idxname, FileMode.Create);
             BinaryWriter writer_grp = new BinaryWriter(grp);
             BinaryWriter writer_idx = new BinaryWriter(idx);
             grp.Position = 0;
@@ -531,9 +529,9 @@ namespace KGEDIT
         {
 
             Bitmap pngpic = new Bitmap(png);
-            FileStream br = new FileStream(idx, System.IO.FileMode.Open, FileAccess.Read);
+            FileStream br = new FileStream(idx, FileMode.Open, FileAccess.Read);
             BinaryReader rd = new BinaryReader(br);
-            br.Seek(0, 0);
+            br.Seek(0, SeekOrigin.Begin);
             Img = new Bitmap[rd.ReadInt32()];
             X = rd.ReadInt32();
             Y = rd.ReadInt32();

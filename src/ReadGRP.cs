@@ -155,14 +155,14 @@ namespace KGEDIT
 				colorByte[i * 4 + 0] = (byte)(temp[2] * 4);
 				colorByte[i * 4 + 1] = (byte)(temp[1] * 4);
 				colorByte[i * 4 + 2] = (byte)(temp[0] * 4);
-				colorByte[i * 4 + 3] = (byte)(0); //0x00
+				colorByte[i * 4 + 3] = 0;
 			}
 
 			// Entry 255 is fixed to grey 121,121,121, the colour GetBit later makes transparent.
-			colorByte[1023] = (byte)0;
-			colorByte[1022] = (byte)121;
-			colorByte[1021] = (byte)121;
-			colorByte[1020] = (byte)121;
+			colorByte[1023] = 0;
+			colorByte[1022] = 121;
+			colorByte[1021] = 121;
+			colorByte[1020] = 121;
 
 			fsmap.Close();
 			return colorByte;
@@ -181,10 +181,10 @@ namespace KGEDIT
 				byte tByte;
 				int tc = 0;
 				int te = 0;
-				int bigcol = Convert.ToInt32(ImageDatas[Offset++] + ImageDatas[Offset++] * 256);
-				int bigrow = Convert.ToInt32(ImageDatas[Offset++] + ImageDatas[Offset++] * 256);
+				int bigcol = ImageDatas[Offset++] + ImageDatas[Offset++] * 256;
+				int bigrow = ImageDatas[Offset++] + ImageDatas[Offset++] * 256;
 
-				Img[Num].X = Convert.ToInt16(ImageDatas[Offset++]);
+				Img[Num].X = ImageDatas[Offset++];
 				tc = ImageDatas[Offset++];
 				// Sign extension: low byte 246 and high byte 255 give 65526, and -(65536 - 65526)
 				// is -10.
@@ -198,7 +198,7 @@ namespace KGEDIT
 				}
 
 
-				Img[Num].Y = Convert.ToInt16(ImageDatas[Offset++]);
+				Img[Num].Y = ImageDatas[Offset++];
 				te = ImageDatas[Offset++];
 				if (te > 127)
 				{
@@ -226,7 +226,7 @@ namespace KGEDIT
 					if (tByte != 0)
 					{
 						byte col = 0;
-						byte first = 0; ;
+						byte first = 0;
 						byte num2 = 0;
 						col = 0;
 						// 循环行上所有块
@@ -299,10 +299,10 @@ namespace KGEDIT
 			for (int i = palleteBegin; i < palettePosition; i = i + 4)
 			{
 				byte[] temp2 = new byte[4];
-				temp2[0] = (byte)col[i - 54];
-				temp2[1] = (byte)col[i - 54 + 1];
-				temp2[2] = (byte)col[i - 54 + 2];
-				temp2[3] = (byte)col[i - 54 + 3]; ;
+				temp2[0] = col[i - palleteBegin];
+				temp2[1] = col[i - palleteBegin + 1];
+				temp2[2] = col[i - palleteBegin + 2];
+				temp2[3] = col[i - palleteBegin + 3];
 
 				resultStream.Position = i;
 				resultStream.Write(temp2, 0, 4);
@@ -385,7 +385,7 @@ namespace KGEDIT
 					Img[i].Pic = new Bitmap(PngStream);
 				}
 
-				Img[i].Pic.Save(Path.Combine(SelectedPath, (i).ToString("000") + ".png"), ImageFormat.Png);
+				Img[i].Pic.Save(Path.Combine(SelectedPath, i.ToString("000") + ".png"), ImageFormat.Png);
 
 				writer.WriteLine(Img[i].X.ToString() + "," + Img[i].Y.ToString() + "," + Img[i].black.ToString());
 			}
