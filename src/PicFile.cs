@@ -148,7 +148,7 @@ namespace KGEDIT
 			count = br.ReadInt32();
 			address = new int[count];
 			pic = new NewPic[count];
-			int[] format = new int[count];
+			int[] size = new int[count];
 
 			for (int i = 0; i < count; i++)
 			{
@@ -160,11 +160,11 @@ namespace KGEDIT
 					// Entry sizes come from consecutive offsets, and the first entry starts after
 					// the count and the offset table. Each size includes the 12 bytes of X, Y and
 					// black, so the image takes size - 12 bytes.
-					format[i] = address[i] - (count + 1) * 4;
+					size[i] = address[i] - (count + 1) * 4;
 				}
 				else
 				{
-					format[i] = address[i] - address[i - 1];
+					size[i] = address[i] - address[i - 1];
 				}
 			}
 
@@ -174,7 +174,7 @@ namespace KGEDIT
 				pic[i].X = br.ReadInt32();
 				pic[i].Y = br.ReadInt32();
 				pic[i].black = br.ReadInt32();
-				pic[i].Data = br.ReadBytes(format[i] - 12);
+				pic[i].Data = br.ReadBytes(size[i] - 12);
 				Encryption.Crack(ref pic[i].X);
 				Encryption.Crack(ref pic[i].Y);
 				Encryption.Crack(ref pic[i].black);
@@ -247,9 +247,9 @@ namespace KGEDIT
 
 		public void Output(string SelectedPath)
 		{
-			FileStream fswc = new FileStream(Path.Combine(SelectedPath, "Info.txt"), FileMode.Create);
-			StreamWriter writer = new StreamWriter(fswc);
-			fswc.Position = 0;
+			FileStream infoStream = new FileStream(Path.Combine(SelectedPath, "Info.txt"), FileMode.Create);
+			StreamWriter writer = new StreamWriter(infoStream);
+			infoStream.Position = 0;
 			for (int i = 0; i < count; i++)
 			{
 				MemoryStream PngStream = new MemoryStream();

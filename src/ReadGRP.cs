@@ -14,7 +14,7 @@ namespace KGEDIT
 	{
 		public NewPic[] Img;
 		public bool IsData = false;
-		private string mmap;
+		private string paletteName;
 		private int[] IndexData;
 		private byte[] ImageDatas;
 		private byte[] ColorByte;
@@ -36,7 +36,7 @@ namespace KGEDIT
 		public void ReadFromFile(string grpname, string idxname, string col)
 		{
 			//col更换为Pal
-			mmap = col;
+			paletteName = col;
 			ColorByte = getPalette();
 			Length = ReadFromFiles(grpname, idxname);
 		}
@@ -95,13 +95,13 @@ namespace KGEDIT
 				GetBit(i);
 
 				int offset = i == 0 ? 0 : IndexData[i - 1];
-				int format = IndexData[i] - offset;
+				int size = IndexData[i] - offset;
 
 				// A size of zero or less leaves Data null. The bitmap still comes from GetBit.
-				if (format > 0)
+				if (size > 0)
 				{
-					Img[i].Data = new byte[format];
-					for (int j = 0; j < format; j++)
+					Img[i].Data = new byte[size];
+					for (int j = 0; j < size; j++)
 					{
 						Img[i].Data[j] = ImageDatas[j + offset];
 					}
@@ -143,7 +143,7 @@ namespace KGEDIT
 		private byte[] getPalette()
 		{
 			byte[] colorByte;
-			FileStream fsmap = new FileStream(mmap, FileMode.Open, FileAccess.Read);
+			FileStream fsmap = new FileStream(paletteName, FileMode.Open, FileAccess.Read);
 
 			colorByte = new byte[1024];
 			fsmap.Seek(0, SeekOrigin.Begin);
@@ -178,35 +178,35 @@ namespace KGEDIT
 			try
 			{
 				int Offset = Num != 0 ? IndexData[Num - 1] : 0;
-				byte tByte;
-				int tc = 0;
-				int te = 0;
+				byte rowLength;
+				int highX = 0;
+				int highY = 0;
 				int bigcol = ImageDatas[Offset++] + ImageDatas[Offset++] * 256;
 				int bigrow = ImageDatas[Offset++] + ImageDatas[Offset++] * 256;
 
 				Img[Num].X = ImageDatas[Offset++];
-				tc = ImageDatas[Offset++];
+				highX = ImageDatas[Offset++];
 				// Sign extension: low byte 246 and high byte 255 give 65526, and -(65536 - 65526)
 				// is -10.
-				if (tc > 127)
+				if (highX > 127)
 				{
-					Img[Num].X = (short)(-(65536 - (Img[Num].X + tc * 256)));
+					Img[Num].X = (short)(-(65536 - (Img[Num].X + highX * 256)));
 				}
 				else
 				{
-					Img[Num].X = (short)(Img[Num].X + tc * 256);
+					Img[Num].X = (short)(Img[Num].X + highX * 256);
 				}
 
 
 				Img[Num].Y = ImageDatas[Offset++];
-				te = ImageDatas[Offset++];
-				if (te > 127)
+				highY = ImageDatas[Offset++];
+				if (highY > 127)
 				{
-					Img[Num].Y = (short)(-(65536 - (Img[Num].Y + te * 256)));
+					Img[Num].Y = (short)(-(65536 - (Img[Num].Y + highY * 256)));
 				}
 				else
 				{
-					Img[Num].Y = (short)(Img[Num].Y + te * 256);
+					Img[Num].Y = (short)(Img[Num].Y + highY * 256);
 				}
 
 				// Every pixel starts at index 255, the transparent grey, so skipped pixels stay
@@ -221,27 +221,27 @@ namespace KGEDIT
 				{
 					// This byte counts the bytes stored for the row. A value of 0 means the row is
 					// empty.
-					tByte = ImageDatas[Offset++];
+					rowLength = ImageDatas[Offset++];
 					// 判断行位置
-					if (tByte != 0)
+					if (rowLength != 0)
 					{
 						byte col = 0;
 						byte first = 0;
-						byte num2 = 0;
+						byte count = 0;
 						col = 0;
 						// 循环行上所有块
-						while (col < tByte)
+						while (col < rowLength)
 						{
 							// Each block is a skip count, then a pixel count, then that many
 							// palette indices.
 							byte skip = ImageDatas[Offset++];
 							first += skip;
 							col = (byte)(col + 1);
-							if (col != tByte)
+							if (col != rowLength)
 							{
-								num2 = ImageDatas[Offset++];
+								count = ImageDatas[Offset++];
 								col = (byte)(col + 1);
-								for (int i = 0; i < num2; i++)
+								for (int i = 0; i < count; i++)
 								{
 									byte index = ImageDatas[Offset++];
 									// Real pixels must never use index 255, or MakeTransparent
@@ -289,25 +289,25 @@ namespace KGEDIT
 			// BMP rows are padded to 4 bytes, so width 10 gives a stride of 12 with 2 padding
 			// bytes.
 			int lineOffset = ((originalWidth * 8 + 31) / 32 * 4 - originalWidth); //每行偏移
-			int endWith = ((originalWidth * 8 + 31) / 32 * 4) * originalHeight; //数据大小
+			int dataSize = ((originalWidth * 8 + 31) / 32 * 4) * originalHeight; //数据大小
 
 
 			// The pixel data offset sits at byte 10 of the file header. The palette runs from byte
 			// 54 (a 14-byte file header plus a 40-byte info header) up to that offset.
-			int palettePosition = ReadData(resultStream, 10, 4);
-			int palleteBegin = 14 + 40;
-			for (int i = palleteBegin; i < palettePosition; i = i + 4)
+			int pixelDataOffset = ReadData(resultStream, 10, 4);
+			int paletteBegin = 14 + 40;
+			for (int i = paletteBegin; i < pixelDataOffset; i = i + 4)
 			{
 				byte[] temp2 = new byte[4];
-				temp2[0] = col[i - palleteBegin];
-				temp2[1] = col[i - palleteBegin + 1];
-				temp2[2] = col[i - palleteBegin + 2];
-				temp2[3] = col[i - palleteBegin + 3];
+				temp2[0] = col[i - paletteBegin];
+				temp2[1] = col[i - paletteBegin + 1];
+				temp2[2] = col[i - paletteBegin + 2];
+				temp2[3] = col[i - paletteBegin + 3];
 
 				resultStream.Position = i;
 				resultStream.Write(temp2, 0, 4);
 			}
-			byte[] newImageData = new byte[endWith];
+			byte[] newImageData = new byte[dataSize];
 			int newWidth = originalWidth + lineOffset;
 			// BMP rows are stored bottom-up, so the source rows are written in reverse order.
 			for (int heightPos = originalHeight - 1; heightPos >= 0; heightPos--)
@@ -319,8 +319,8 @@ namespace KGEDIT
 				}
 			}
 
-			resultStream.Position = palettePosition;
-			resultStream.Write(newImageData, 0, endWith);
+			resultStream.Position = pixelDataOffset;
+			resultStream.Write(newImageData, 0, dataSize);
 			resultStream.Flush();
 			// The Bitmap reads from resultStream, which GDI+ needs kept open for the Bitmap's
 			// lifetime.
@@ -356,9 +356,9 @@ namespace KGEDIT
 		/// </summary>
 		public void Output(string SelectedPath)
 		{
-			FileStream fswc = new FileStream(Path.Combine(SelectedPath, "Info.txt"), FileMode.Create);
-			StreamWriter writer = new StreamWriter(fswc);
-			fswc.Position = 0;
+			FileStream infoStream = new FileStream(Path.Combine(SelectedPath, "Info.txt"), FileMode.Create);
+			StreamWriter writer = new StreamWriter(infoStream);
+			infoStream.Position = 0;
 			for (int i = 0; i < Img.Length; i++)
 			{
 				MemoryStream PngStream = new MemoryStream();
