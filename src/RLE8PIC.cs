@@ -380,8 +380,8 @@ namespace KGEDIT
             {
                 int WW = pic.Width;
                 int HH = pic.Height;
-                uint pixel_A;
-                uint pixel_value;
+                uint blank;
+                uint count;
                 int tempsize;
 
                 tempsize = 0;
@@ -403,29 +403,29 @@ namespace KGEDIT
                     tempsize = 0;
                     for (int m = 0; m < WW;)
                     {
-                        pixel_A = 0;
-                        pixel_value = 0;
+                        blank = 0;
+                        count = 0;
 
 
                         // Only alpha 0 is transparent. Partly transparent pixels are stored with
                         // their alpha.
                         while ((Data[m][n] & 0xFF000000) == 0)
                         {
-                            pixel_A++;
+                            blank++;
                             m++;
                             if (m == WW) break;
                         }
                         if (m == WW) break;
-                        b[tempsize++] = pixel_A;
+                        b[tempsize++] = blank;
                         while ((Data[m][n] & 0xFF000000) != 0)
                         {
-                            d[pixel_value++] = Data[m++][n];
+                            d[count++] = Data[m++][n];
                             if (m == WW) break;
                         }
 
-                        b[tempsize++] = pixel_value;
+                        b[tempsize++] = count;
 
-                        for (int j = 0; j < pixel_value; j++)
+                        for (int j = 0; j < count; j++)
                         {
                             b[tempsize++] = d[j];
                         }
@@ -446,8 +446,8 @@ namespace KGEDIT
                 grp.Write(l.Y);
                 for (int m = 0; m < HH; m++)
                 {
-                    for (int ccc = 0; ccc < resultpic[m].Length; ccc++)
-                        grp.Write(resultpic[m][ccc]);
+                    for (int j = 0; j < resultpic[m].Length; j++)
+                        grp.Write(resultpic[m][j]);
                 }
             }
             int totalsize = 0;
@@ -475,9 +475,9 @@ namespace KGEDIT
             BinaryWriter writer_idx = new BinaryWriter(idx);
             grp.Position = 0;
             idx.Position = 0;
-            for (int ccc = 0; ccc < pic.Img.Length; ccc++)
+            for (int i = 0; i < pic.Img.Length; i++)
             {
-                if (pic.Img[ccc].Data != null) writer_grp.Write(pic.Img[ccc].Data);
+                if (pic.Img[i].Data != null) writer_grp.Write(pic.Img[i].Data);
                 writer_idx.Write((Int32)grp.Length);
             }
             // Writers are closed before the streams are disposed, so buffered bytes reach the
@@ -501,9 +501,9 @@ namespace KGEDIT
             BinaryWriter writer_idx = new BinaryWriter(idx);
             grp.Position = 0;
             idx.Position = 0;
-            for (int ccc = 0; ccc < pic.pic.Length; ccc++)
+            for (int i = 0; i < pic.pic.Length; i++)
             {
-                PIC2RLE32(pic.pic[ccc].Pic, pic.pic[ccc].X, pic.pic[ccc].Y, writer_grp, writer_idx);
+                PIC2RLE32(pic.pic[i].Pic, pic.pic[i].X, pic.pic[i].Y, writer_grp, writer_idx);
             }
             writer_grp.Close();
             writer_idx.Close();
@@ -529,29 +529,29 @@ namespace KGEDIT
         {
 
             Bitmap pngpic = new Bitmap(png);
-            FileStream br = new FileStream(idx, FileMode.Open, FileAccess.Read);
-            BinaryReader rd = new BinaryReader(br);
-            br.Seek(0, SeekOrigin.Begin);
+            FileStream fs = new FileStream(idx, FileMode.Open, FileAccess.Read);
+            BinaryReader rd = new BinaryReader(fs);
+            fs.Seek(0, SeekOrigin.Begin);
             Img = new Bitmap[rd.ReadInt32()];
             X = rd.ReadInt32();
             Y = rd.ReadInt32();
             W = rd.ReadInt32();
             H = rd.ReadInt32();
-            // W and H must be nonzero, and the sheet at least W wide, or the divisions and ccc %
-            // clmn below throw.
-            int clmn = pngpic.Width / W;
-            int rw = pngpic.Height / H;
+            // W and H must be nonzero, and the sheet at least W wide, or the divisions and i %
+            // columns below throw.
+            int columns = pngpic.Width / W;
+            int rows = pngpic.Height / H;
             rd.Close();
-            br.Close();
+            fs.Close();
             Graphics g;
-            br.Dispose();
-            for (int ccc = 0; ccc < Img.Length; ccc++)
+            fs.Dispose();
+            for (int i = 0; i < Img.Length; i++)
             {
-                Img[ccc] = new Bitmap(W, H);
-                g = Graphics.FromImage(Img[ccc]);
+                Img[i] = new Bitmap(W, H);
+                g = Graphics.FromImage(Img[i]);
                 // Frames run left to right, then top to bottom. For example, with a 320-wide sheet
-                // and W = 64, clmn is 5 and frame 7 comes from (128, H).
-                g.DrawImage(pngpic, new Rectangle(0, 0, W, H), new Rectangle(ccc % clmn * W, ccc / clmn * H, W, H), GraphicsUnit.Pixel);
+                // and W = 64, columns is 5 and frame 7 comes from (128, H).
+                g.DrawImage(pngpic, new Rectangle(0, 0, W, H), new Rectangle(i % columns * W, i / columns * H, W, H), GraphicsUnit.Pixel);
                 g.Dispose();
 
             }
