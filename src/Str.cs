@@ -174,12 +174,12 @@ namespace KGEDIT
 
 
             //提示文字
-            Label lb3 = new Label();
-            lb3.Text = Hint;
-            lb3.Left = 10;
-            lb3.Top = 20;
-            lb3.Parent = inputbox;
-            lb3.AutoSize = true;
+            Label label = new Label();
+            label.Text = Hint;
+            label.Left = 10;
+            label.Top = 20;
+            label.Parent = inputbox;
+            label.AutoSize = true;
 
             //文本框
             TextBox txt = new TextBox();
