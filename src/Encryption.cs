@@ -10,10 +10,10 @@ namespace KGEDIT
     /// </summary>
     public class Encryption
     {
-        private const uint Key = 1262963527;
+        internal const uint Key = 1262963527;
         private const ushort ShortKey = (ushort)(Key >> 16);
-        private const byte ByteKey = 75;
-        private const ushort ShiftNum = 3;
+        internal const byte ByteKey = 75;
+        internal const ushort ShiftNum = 3;
 
         public static unsafe void Crack(ushort* a, int length)
         {

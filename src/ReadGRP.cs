@@ -403,9 +403,9 @@ namespace KGEDIT
 			int l = Img.Length;
 			int[] add = new int[l];
 
-			const ushort shiftNum = 3;
+			const ushort shiftNum = Encryption.ShiftNum;
 
-			const uint xorStatic = 1262963527;
+			const uint xorStatic = Encryption.Key;
 
 			FileStream f = new FileStream(filename, FileMode.Create);
 			BinaryWriter b = new BinaryWriter(f);
@@ -427,7 +427,7 @@ namespace KGEDIT
 					tms.Close();
 					for (int j = 0; j < Img[i].Data.Length; j++)
 					{
-						Img[i].Data[j] = (byte)(Img[i].Data[j] ^ 75);
+						Img[i].Data[j] = (byte)(Img[i].Data[j] ^ Encryption.ByteKey);
 						Img[i].Data[j] = BitCalculating.RoL(Img[i].Data[j], shiftNum);
 					}
 				}
@@ -498,7 +498,7 @@ namespace KGEDIT
 					for (int j = 0; j < Img[i].Data.Length; j++)
 					{
 						Img[i].Data[j] = BitCalculating.RoR(Img[i].Data[j], shiftNum);
-						Img[i].Data[j] = (byte)(Img[i].Data[j] ^ 75);
+						Img[i].Data[j] = (byte)(Img[i].Data[j] ^ Encryption.ByteKey);
 					}
 				}
 			}
